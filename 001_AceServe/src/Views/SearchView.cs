@@ -1,0 +1,55 @@
+using Avalonia.Controls;
+
+namespace AceServe.Views;
+
+public partial class SearchView : UserControl
+{
+    /// <summary>
+    /// Read from DataContext on each access; it is null until a SearchViewModel is assigned, and
+    /// every handler then ignores the input.
+    /// </summary>
+    private AceServe.ViewModels.SearchViewModel? ViewModel
+        => DataContext as AceServe.ViewModels.SearchViewModel;
+
+    public SearchView()
+    {
+        InitializeComponent();
+    }
+    private async void ItemBorder_Tapped(object? sender, Avalonia.Input.TappedEventArgs e)
+    {
+        if (sender is Avalonia.Controls.Border border &&
+            border.DataContext is AceServe.Services.Model.StreamSource item &&
+            ViewModel is not null)
+        {
+            ViewModel.PlayAsync(item);
+        }
+    }
+
+    private async void ItemBorder_KeyUp(object? sender, Avalonia.Input.KeyEventArgs e)
+    {
+        if (e.Key == Avalonia.Input.Key.Enter || e.Key == Avalonia.Input.Key.Space)
+        {
+            if (sender is Avalonia.Controls.Border border &&
+                border.DataContext is AceServe.Services.Model.StreamSource item &&
+                ViewModel is not null)
+            {
+                ViewModel.PlayAsync(item);
+                // Only Enter and Space are marked handled; other keys keep bubbling to parent
+                // controls.
+                e.Handled = true;
+            }
+        }
+    }
+
+    private void ItemBorder_ContextRequested(object? sender, ContextRequestedEventArgs e)
+    {
+        if (sender is Avalonia.Controls.Border border &&
+            border.DataContext is AceServe.Services.Model.StreamSource item &&
+            ViewModel is not null)
+        {
+            ViewModel.AddRemoveToFavorites(item);
+            // Marking it handled stops the request from bubbling to ancestors of the tile.
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+
+namespace ICE
+{
+    /// <summary>
+    /// Normal has value 0, so default(NavigationMode) is Normal.
+    /// </summary>
+    public enum NavigationMode
+    {
+        Normal,
+        Clear,
+        Skip
+    }
+}
