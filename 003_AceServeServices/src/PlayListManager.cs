@@ -5,11 +5,11 @@ namespace AceServe.Services
 {
     public class PlayListManager
     {
-        public AceListLoader AceListLoader { get; }
+        public Loaders.AceListLoader AceListLoader { get; }
 
         private readonly AceDatabase aceDatabase;
 
-        public PlayListManager(AceDatabase aceDatabase, AceListLoader aceListLoader)
+        public PlayListManager(AceDatabase aceDatabase, Loaders.AceListLoader aceListLoader)
         {
             this.aceDatabase = aceDatabase;
             AceListLoader = aceListLoader;

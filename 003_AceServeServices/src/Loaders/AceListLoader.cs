@@ -42,7 +42,7 @@ public class AceListLoader
         using var httpClient = new HttpClient();
         httpClient.DefaultRequestHeaders.Add("User-Agent", "okhttp/2.5.0");
 
-        var responseMessage = await httpClient.GetAsync("https://api.acestream.me/all?api_version=1.0&api_key=test_api_key");
+        var responseMessage = await httpClient.GetAsync(Environment.GetEnvironmentVariable("ACESERVE_CATALOGUE_URL") ?? "https://api.acestream.me/all?api_version=1.0&api_key=test_api_key");
             
         responseMessage.EnsureSuccessStatusCode();
 
