@@ -9,5 +9,5 @@ public static class BaseConverters
     /// True only for ordinary categories, false for the Favorites and Recently Watched entries.
     /// </summary>
     public static readonly IValueConverter CategoryTypeTooBool =
-        new FuncValueConverter<CategoryItemType, bool>(value => value == CategoryItemType.Default);
+        new FuncValueConverter<CategoryItemType, bool>(value => value == CategoryItemType.Category);
 }

@@ -19,7 +19,7 @@ public partial class CategoryViewModel : BaseStreamSourcesViewModel
         // once; other categories keep showing it.
         ItemRemovedFromFavorites += item =>
         {
-            if (CategoryItemType == CategoryItemType.FavoritesCategory)
+            if (CategoryItemType == CategoryItemType.Favorite)
             {
                 Items.Remove(item);
             }

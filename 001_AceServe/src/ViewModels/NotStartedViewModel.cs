@@ -7,10 +7,10 @@ namespace AceServe.ViewModels;
 /// <summary>
 /// Backs the page shown while the engine is stopped.
 /// </summary>
-public class NotStartedViewModel(MainViewModel mainViewModel) : ViewModelBase
+public partial class NotStartedViewModel(MainViewModel mainViewModel) : ViewModelBase
 {
     [Reactive] private MainViewModel MainViewModel { get; set; } = mainViewModel;
-    [Reactive] public bool IsBusy { get; set; }
+    [Reactive] public partial bool IsBusy { get; set; }
 
     public async Task StartCommand()
     {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using AceServe.Services;
+using AceServe.Services.Extensions;
 using AceServe.Services.Model;
 using AceServe.Views;
 using Autofac;
@@ -76,8 +77,8 @@ public partial class PlalistViewModel : ViewModelBase
                 .OrderBy(it => it.Name).ToList();
 
         // Inserting at index 0 twice puts the later insert first.
-        categoryList.Insert(0, new CategoryItem { Name = "Recently Watched", ItemType = CategoryItemType.RecentlyWatched });
-        categoryList.Insert(0, new CategoryItem { Name = "Favorites", ItemType = CategoryItemType.Favorites });
+        categoryList.Insert(0, new CategoryItem { Name = "Recently Watched", ItemType = CategoryItemType.LastSeen });
+        categoryList.Insert(0, new CategoryItem { Name = "Favorites", ItemType = CategoryItemType.Favorite });
 
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
@@ -96,14 +97,14 @@ public partial class PlalistViewModel : ViewModelBase
     /// </summary>
     public List<StreamSource> GetItemsForCategory(CategoryItem categoryItem)
     {
-        if (categoryItem.ItemType == CategoryItemType.Favorites)
+        if (categoryItem.ItemType == CategoryItemType.Favorite)
         {
             return AceDatabase.GetFavorites()
                 .OrderBy(s => s.Name)
                 .ToList();
         }
         
-        if (categoryItem.ItemType == CategoryItemType.RecentlyWatched)
+        if (categoryItem.ItemType == CategoryItemType.LastSeen)
         {
             return AceDatabase.GetRecentlyWatched().ToList();
         }

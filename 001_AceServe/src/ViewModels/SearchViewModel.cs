@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using AceServe.Services;
+using AceServe.Services.Extensions;
 using AceServe.Services.Model;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

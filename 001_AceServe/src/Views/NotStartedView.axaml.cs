@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AceServe.Views;
+
+public partial class NotStartedView : UserControl
+{
+    public NotStartedView()
+    {
+        InitializeComponent();
+    }
+}
