@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
+using Avalonia.Layout;
 
 namespace ICE;
 
@@ -22,7 +23,7 @@ public class UniformList : ItemsControl
 
     public UniformList()
     {
-        ItemsPanel = new FuncTemplate<Panel?>(() => new UniformGrid { [!UniformGrid.ColumnsProperty] = this[!ColumnsProperty] });
+        ItemsPanel = new FuncTemplate<Panel?>(() => new UniformGrid { VerticalAlignment = VerticalAlignment.Top, [!UniformGrid.ColumnsProperty] = this[!ColumnsProperty] });
         Template = new FuncControlTemplate<UniformList>((list, scope) => new ScrollViewer
         {
             HorizontalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled,
