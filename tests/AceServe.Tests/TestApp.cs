@@ -7,6 +7,7 @@ using Avalonia.Threading;
 
 [assembly: AvaloniaTestApplication(typeof(AceServe.Tests.TestActivity))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace AceServe.Tests;
 

@@ -1,0 +1,211 @@
+using AceServe.Controls;
+using AceServe.Services;
+using AceServe.Services.Model;
+using AceServe.ViewModels;
+using AceServe.Views;
+using Autofac;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using ICE;
+using ReactiveUI;
+using StandIn;
+
+namespace AceServe.Tests;
+
+/// <summary>
+/// The jobs run through App as MainActivity starts it, with the engine stand-in really running.
+/// </summary>
+public class AppTests
+{
+    private static MainViewModel Main => Locator.Current.Resolve<MainViewModel>();
+    private static AceDatabase Db => AceDatabase.Instance;
+    private static object? Page => Main.NavigationManager.CurrentPage;
+    private static T ViewModel<T>() => (T)((Control)Page!).DataContext!;
+    private static MainWindow? _window;
+
+    /// <summary>
+    /// The window is shown once; later calls pick the first page again, as it does on showing.
+    /// </summary>
+    private static async Task ShowWindow()
+    {
+        if (_window is not null)
+            await Main.CheckEngineAndStart();
+        _window ??= new MainWindow { DataContext = Main };
+        _window.Show();
+    }
+
+    private static async Task<HomeViewModel> StartAsync()
+    {
+        await ShowWindow();
+        await Main.StartAceServeCommand();
+        await TestEnvironment.Until(() => Page is HomeView);
+        return ViewModel<HomeViewModel>();
+    }
+
+    private static async Task<PlalistViewModel> BrowseAsync(string? catalogue = null)
+    {
+        var home = await StartAsync();
+        Db.StreamSources.DeleteAll();
+        Db.Favorites.DeleteAll();
+        Db.RecentlyWatched.DeleteAll();
+        TestEnvironment.ServeCatalogue(catalogue);
+        await home.BrowsePlayListCommand();
+        await TestEnvironment.Until(() => !home.IsBusy);
+        return Page is PlalistView ? ViewModel<PlalistViewModel>() : null!;
+    }
+
+    private static async Task Press(Control target, int holdMs = 0, double move = 0)
+    {
+        var window = (Avalonia.Controls.Window)TopLevel.GetTopLevel(target)!;
+        var at = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        if (move > 0)
+            window.MouseMove(at + new Point(move, 0));
+        if (holdMs > 0)
+            await Task.Delay(holdMs);
+        window.MouseUp(at + new Point(move, 0), MouseButton.Left);
+        await TestEnvironment.Until(() => true);
+    }
+
+    private static Border Tile(string name) => ((Control)Page!).GetVisualDescendants().OfType<Border>()
+        .Single(b => b.Name == "ItemBorder" && b.DataContext is StreamSource s && s.Name == name);
+
+    [AvaloniaFact]
+    public async Task StartAndStop_SwitchPagesWithTheEngine()
+    {
+        await Main.StopAceServeCommand();
+        await ShowWindow();
+        await TestEnvironment.Until(() => Page is NotStartedView);
+
+        await ViewModel<NotStartedViewModel>().StartCommand();
+        await TestEnvironment.Until(() => Page is HomeView);
+        using var http = new HttpClient();
+        Assert.Contains("version", await http.GetStringAsync("http://127.0.0.1:6878/webui/api/service?method=get_version"));
+        Assert.Equal("STOP", Device.Notifications[1001].Actions.Single().Title);
+
+        await ViewModel<HomeViewModel>().StopCommand();
+        await TestEnvironment.Until(() => Page is NotStartedView);
+        Assert.False(Main.EngineManager.IsRunning);
+        await Assert.ThrowsAsync<HttpRequestException>(() => http.GetStringAsync("http://127.0.0.1:6878/pl.m3u"));
+    }
+
+    [AvaloniaFact]
+    public async Task Browse_AnEmptyCatalogue_ShowsTheErrorAndStaysHome()
+    {
+        Assert.Null(await BrowseAsync("[]"));
+        Assert.IsType<HomeView>(Page);
+        Assert.Contains(Main.ToastManager.Toasts, t => t.Title == "Empty Playlist" && t.Kind == Notification.Error);
+    }
+
+    [AvaloniaFact]
+    public async Task Browse_ListsTheCategoriesWithCounts_AndReloadReplacesThem()
+    {
+        var list = await BrowseAsync();
+        await TestEnvironment.Until(() => list.Categories.Count == 8);
+        Assert.Equal(["Favorites", "Recently Watched", "Documentaries", "Entertainment", "Music", "News", "Sport", "Unknown"],
+            list.Categories.Select(c => c.Name));
+        Assert.Equal([2, 2, 2, 2, 2, 1], list.Categories.Skip(2).Select(c => c.StreamCount));
+        Assert.Equal(2, ((Control)Page!).GetVisualDescendants().OfType<UniformList>().Single().Columns);
+
+        TestEnvironment.ServeCatalogue("[{\"name\": \"Solo\", \"infohash\": \"x\", \"availability\": 1, \"categories\": [\"jazz\"]}]");
+        await list.ReloadCategoriesCommand();
+        await TestEnvironment.Until(() => list.Categories.Count == 3);
+        Assert.Equal("Jazz", list.Categories[2].Name);
+        TestEnvironment.ServeCatalogue();
+    }
+
+    [AvaloniaFact]
+    public async Task Categories_YieldTheirStreams()
+    {
+        var list = await BrowseAsync();
+        await TestEnvironment.Until(() => list.Categories.Count == 8);
+        var euronews = Db.StreamSources.FindOne(s => s.Name == "Euronews");
+        Db.AddFavorite(euronews);
+        Db.AddRecentlyWatched(Db.StreamSources.FindOne(s => s.Name == "MTV"));
+
+        Assert.Equal(["Euronews"], list.GetItemsForCategory(list.Categories[0]).Select(s => s.Name));
+        Assert.Equal(["MTV"], list.GetItemsForCategory(list.Categories[1]).Select(s => s.Name));
+
+        await list.ShowCategory(list.Categories.Single(c => c.Name == "Music"));
+        await TestEnvironment.Until(() => Page is CategoryView);
+        var category = ViewModel<CategoryViewModel>();
+        Assert.Equal("Music", category.CategoryName);
+        Assert.Equal(["MTV", "Music Box"], category.Items.Select(s => s.Name));
+        Assert.Equal("avares://AceServe/Assets/Icon.png", category.Items[1].IconUrl);
+    }
+
+    [AvaloniaFact]
+    public async Task Tiles_PlayOnATap_AndToggleTheFavouriteOnALongPress()
+    {
+        var list = await BrowseAsync();
+        await TestEnvironment.Until(() => list.Categories.Count == 8);
+        await list.ShowCategory(list.Categories.Single(c => c.Name == "Music"));
+        await TestEnvironment.Until(() => Page is CategoryView);
+
+        await Press(Tile("MTV"));
+        var intent = Device.Activities.Last();
+        Assert.Equal(Db.StreamSources.FindOne(s => s.Name == "MTV").Url, intent.Data!.ToString());
+        Assert.Equal("video/*", intent.Type);
+        Assert.Equal(["MTV"], Db.GetRecentlyWatched().Select(s => s.Name));
+
+        await Press(Tile("Music Box"), holdMs: 1400);
+        Assert.Equal(["Music Box"], Db.GetFavorites().Select(s => s.Name));
+
+        await ViewModel<CategoryViewModel>().BackCommand();
+        await list.ShowCategory(list.Categories[0]);
+        await TestEnvironment.Until(() => Page is CategoryView);
+        var favorites = ViewModel<CategoryViewModel>();
+        await Press(Tile("Music Box"), holdMs: 1400);
+        Assert.Empty(favorites.Items);
+        Assert.Empty(Db.GetFavorites());
+    }
+
+    [AvaloniaFact]
+    public async Task Search_TrimsSortsAndDropsDuplicateUrls()
+    {
+        var list = await BrowseAsync();
+        var bbcTwo = Db.StreamSources.FindOne(s => s.Name == "BBC Two");
+        Db.StreamSources.Insert(new StreamSource { Name = "BBC Two Again", Url = bbcTwo.Url, SourceType = "acestream" });
+        await list.SearchCommand();
+        await TestEnvironment.Until(() => Page is SearchView);
+        var search = ViewModel<SearchViewModel>();
+
+        search.SearchText = "  bbc ";
+        await TestEnvironment.Until(() => search.Items.Count > 0);
+        Assert.Equal(["BBC One", "BBC Two"], search.Items.Select(s => s.Name));
+
+        search.Items.Clear();
+        search.SearchText = "BBC";
+        await Task.Delay(700);
+        await TestEnvironment.Until(() => true);
+        Assert.Empty(search.Items);
+
+        search.SearchText = "news";
+        await TestEnvironment.Until(() => search.Items.Count == 2);
+        search.SearchText = " ";
+        await TestEnvironment.Until(() => search.Items.Count == 0);
+    }
+
+    [AvaloniaFact]
+    public async Task PressHelper_RunsOneCommandPerPress_AndNoneAfterAMove()
+    {
+        int shorts = 0, longs = 0;
+        var target = new Border { Width = 100, Height = 100, Background = Avalonia.Media.Brushes.Gray };
+        target.SetValue(PressHelper.ShortPressCommandProperty, ReactiveCommand.Create(() => { shorts++; }));
+        target.SetValue(PressHelper.LongPressCommandProperty, ReactiveCommand.Create(() => { longs++; }));
+        PressHelper.SetLongPressDuration(target, 300);
+        PressHelper.SetIsEnabled(target, true);
+        new Avalonia.Controls.Window { Content = target }.Show();
+
+        await Press(target);
+        Assert.Equal((1, 0), (shorts, longs));
+        await Press(target, holdMs: 600);
+        Assert.Equal((1, 1), (shorts, longs));
+        await Press(target, move: 20);
+        Assert.Equal((1, 1), (shorts, longs));
+    }
+}
