@@ -191,7 +191,7 @@ public class AppTests
     }
 
     [AvaloniaFact]
-    public async Task PressHelper_RunsOneCommandPerPress_AndNoneAfterAMove()
+    public async Task PressHelper_RunsOneCommandPerPressOrEnter_AndNoneAfterAMove()
     {
         int shorts = 0, longs = 0;
         var target = new Border { Width = 100, Height = 100, Background = Avalonia.Media.Brushes.Gray };
@@ -199,7 +199,8 @@ public class AppTests
         target.SetValue(PressHelper.LongPressCommandProperty, ReactiveCommand.Create(() => { longs++; }));
         PressHelper.SetLongPressDuration(target, 300);
         PressHelper.SetIsEnabled(target, true);
-        new Avalonia.Controls.Window { Content = target }.Show();
+        var window = new Avalonia.Controls.Window { Content = target };
+        window.Show();
 
         await Press(target);
         Assert.Equal((1, 0), (shorts, longs));
@@ -207,5 +208,10 @@ public class AppTests
         Assert.Equal((1, 1), (shorts, longs));
         await Press(target, move: 20);
         Assert.Equal((1, 1), (shorts, longs));
+
+        target.Focus();
+        window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+        window.KeyRelease(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+        Assert.Equal((2, 1), (shorts, longs));
     }
 }
