@@ -13,6 +13,7 @@ public static class Device
     public static List<string> Toasts { get; } = [];
     public static HashSet<string> DeniedPermissions { get; } = [];
     internal static Dictionary<Type, Service> Services { get; } = [];
+    private static int _startId;
 
     /// <summary>
     /// Folder of the device's storage; ACESERVE_DEVICE_DIR points it elsewhere.
@@ -48,7 +49,7 @@ public static class Device
             Services[type] = service;
             service.OnCreate();
         }
-        service.OnStartCommand(intent, StartCommandFlags.None, Services.Count);
+        service.OnStartCommand(intent, StartCommandFlags.None, ++_startId);
     }
 
     /// <summary>
