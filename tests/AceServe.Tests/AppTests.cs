@@ -84,7 +84,14 @@ public class AppTests
         await ViewModel<NotStartedViewModel>().StartCommand();
         await TestEnvironment.Until(() => Page is HomeView);
         using var http = new HttpClient();
-        Assert.Contains("version", await http.GetStringAsync("http://127.0.0.1:6878/webui/api/service?method=get_version"));
+        string? version = null;
+        for (var i = 0; i < 50 && version is null; i++)
+        {
+            await Task.Delay(100);
+            version = await http.GetStringAsync("http://127.0.0.1:6878/webui/api/service?method=get_version")
+                .ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null);
+        }
+        Assert.Contains("3.2.3-standin", version);
         Assert.Equal("STOP", Device.Notifications[1001].Actions.Single().Title);
 
         await ViewModel<HomeViewModel>().StopCommand();
