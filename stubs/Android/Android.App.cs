@@ -47,12 +47,18 @@ public abstract class Service : Context
 
     public abstract IBinder? OnBind(Intent? intent);
 
-    public void StartForeground(int id, Notification notification) => Device.Notify(id, notification);
+    private int _foregroundId;
+
+    public void StartForeground(int id, Notification notification)
+    {
+        _foregroundId = id;
+        Device.Notify(id, notification);
+    }
 
     public void StopForeground(StopForegroundFlags flags)
     {
         if (flags.HasFlag(StopForegroundFlags.Remove))
-            Device.Notifications.Clear();
+            Device.Notifications.Remove(_foregroundId);
     }
 
     public void StopSelf() => Device.Services.Remove(GetType());
