@@ -53,8 +53,8 @@ class Python
         start.Environment.Add("PYTHONPATH", pythonPath);
         start.Environment.Add("ACESTREAM_HOME", Bundle.FilesDir);
         start.Environment.Add("AP_HOST", "127.0.0.1");
-        // The engine reads its host and port from these variables; 6970 is handed over as text.
-        start.Environment.Add("AP_PORT", 6970.ToString());
+        // The engine reads its host and port from these variables; Rpc.Port is handed over as text.
+        start.Environment.Add("AP_PORT", Rpc.Port.ToString());
         start.Environment.Add("LD_LIBRARY_PATH", ldLibraryPath);
         start.Environment.Add("TEMP", string.Join(ldLibraryPath, @"tmp"));
         // Newer devices launch the interpreter shipped as a native library in NativeLibraryDir;

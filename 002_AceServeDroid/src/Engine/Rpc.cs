@@ -14,13 +14,14 @@ namespace AceServe.Droid.Engine;
 /// </summary>
 class Rpc
 {
+    internal const int Port = 6970;
     private static TcpListener? _listener;
 
     internal static Task EnsureStartedAsync()
     {
         if (_listener == null)
         {
-            _listener = new TcpListener(IPAddress.Loopback, 6970);
+            _listener = new TcpListener(IPAddress.Loopback, Port);
             _listener.Start();
             _ = AcceptAsync(_listener);
         }

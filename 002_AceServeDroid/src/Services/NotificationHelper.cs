@@ -59,7 +59,7 @@ namespace AceServe.Droid.Services
             // SetPackage makes the stop intent explicit to this app. The STOP action string must
             // match what AceForegroundService checks for when it handles the intent.
             var stopIntent = new Intent(context, typeof(AceForegroundService))
-                .SetAction("org.free.aceserve.action.STOP")
+                .SetAction(AceForegroundService.ActionStop)
                 .SetPackage(context.PackageName);
 
             // PendingIntent.FLAG_IMMUTABLE (API 31+) or FLAG_UPDATE_CURRENT for older versions
