@@ -38,6 +38,8 @@ public partial class App : Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             desktop.MainWindow = new MainWindow { DataContext = Locator.Current.Resolve<MainViewModel>() };
+        else if (ApplicationLifetime is ISingleViewApplicationLifetime singleView)
+            singleView.MainView = new MainView { DataContext = Locator.Current.Resolve<MainViewModel>() };
 
         base.OnFrameworkInitializationCompleted();
     }
