@@ -6,6 +6,7 @@ using AceServe.Views;
 using Autofac;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -13,6 +14,7 @@ using Avalonia.VisualTree;
 using ICE;
 using ReactiveUI;
 using StandIn;
+using System.Reflection;
 
 namespace AceServe.Tests;
 
@@ -98,6 +100,74 @@ public class AppTests
         await TestEnvironment.Until(() => Page is NotStartedView);
         Assert.False(Main.EngineManager.IsRunning);
         await Assert.ThrowsAsync<HttpRequestException>(() => http.GetStringAsync("http://127.0.0.1:6878/pl.m3u"));
+    }
+
+    /// <summary>
+    /// A single-view lifetime such as Avalonia.Android hands the app; Avalonia lets no class implement
+    /// it at compile time, so it is made at run time.
+    /// </summary>
+    public class SingleViewLifetime : DispatchProxy
+    {
+        public Control? MainView;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == "set_MainView" ? MainView = (Control?)args![0] : MainView;
+    }
+
+    [AvaloniaFact]
+    public async Task App_OnASingleViewLifetime_ShowsMainView_OnTheStartPage()
+    {
+        await Main.StopAceServeCommand();
+        if (_window is not null)
+        {
+            _window.DataContext = null;
+            _window.Close();
+            _window = null;
+        }
+        var lifetime = DispatchProxy.Create<ISingleViewApplicationLifetime, SingleViewLifetime>();
+        new App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
+
+        var view = Assert.IsType<MainView>(((SingleViewLifetime)lifetime).MainView);
+        Assert.Same(Main, view.DataContext);
+        var host = new Avalonia.Controls.Window { Content = view };
+        host.Show();
+        await TestEnvironment.Until(() => Page is NotStartedView && view.GetVisualDescendants().Contains((Visual)Page));
+        view.DataContext = null;
+        host.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Home_PlayWithoutAnId_ShowsTheError_AndCopyPutsThePlaylistUrlOnTheClipboard()
+    {
+        await StartAsync();
+        Main.ToastManager.Toasts.Clear();
+        var home = (Control)Page!;
+        await Press(home.FindControl<Button>("PlayButton")!);
+        await TestEnvironment.Until(() => Main.ToastManager.Toasts.Any(t => t.Content == "Invalid content ID" && t.Kind == Notification.Error));
+
+        await Press(home.FindControl<Button>("LinkButton")!);
+        await TestEnvironment.Until(() => Main.ToastManager.Toasts.Any(t => t.Title == "URL Copied"));
+        Assert.Equal("http://127.0.0.1:6878/pl.m3u", await TopLevel.GetTopLevel(home)!.Clipboard!.GetTextAsync());
+    }
+
+    [AvaloniaFact]
+    public async Task Escape_GoesBackOnePage_AndDoesNothingOnTheFirst()
+    {
+        void Escape()
+        {
+            _window!.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+            _window.KeyRelease(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+        }
+
+        Assert.NotNull(await BrowseAsync());
+        Escape();
+        await TestEnvironment.Until(() => Page is HomeView);
+
+        Escape();
+        await Task.Delay(300);
+        await TestEnvironment.Until(() => true);
+        Assert.IsType<HomeView>(Page);
+        Assert.False(Main.NavigationManager.CanGoBack);
     }
 
     [AvaloniaFact]
