@@ -60,19 +60,6 @@ public class AppTests
         return Page is PlalistView ? ViewModel<PlalistViewModel>() : null!;
     }
 
-    private static async Task Press(Control target, int holdMs = 0, double move = 0)
-    {
-        var window = (Avalonia.Controls.Window)TopLevel.GetTopLevel(target)!;
-        var at = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(at, MouseButton.Left);
-        if (move > 0)
-            window.MouseMove(at + new Point(move, 0));
-        if (holdMs > 0)
-            await Task.Delay(holdMs);
-        window.MouseUp(at + new Point(move, 0), MouseButton.Left);
-        await TestEnvironment.Until(() => true);
-    }
-
     private static Border Tile(string name) => ((Control)Page!).GetVisualDescendants().OfType<Border>()
         .Single(b => b.Name == "ItemBorder" && b.DataContext is StreamSource s && s.Name == name);
 
@@ -142,10 +129,10 @@ public class AppTests
         await StartAsync();
         Main.ToastManager.Toasts.Clear();
         var home = (Control)Page!;
-        await Press(home.FindControl<Button>("PlayButton")!);
+        await TestEnvironment.Press(home.FindControl<Button>("PlayButton")!);
         await TestEnvironment.Until(() => Main.ToastManager.Toasts.Any(t => t.Content == "Invalid content ID" && t.Kind == Notification.Error));
 
-        await Press(home.FindControl<Button>("LinkButton")!);
+        await TestEnvironment.Press(home.FindControl<Button>("LinkButton")!);
         await TestEnvironment.Until(() => Main.ToastManager.Toasts.Any(t => t.Title == "URL Copied"));
         Assert.Equal("http://127.0.0.1:6878/pl.m3u", await TopLevel.GetTopLevel(home)!.Clipboard!.GetTextAsync());
     }
@@ -223,20 +210,20 @@ public class AppTests
         await list.ShowCategory(list.Categories.Single(c => c.Name == "Music"));
         await TestEnvironment.Until(() => Page is CategoryView);
 
-        await Press(Tile("MTV"));
+        await TestEnvironment.Press(Tile("MTV"));
         var intent = Device.Activities.Last();
         Assert.Equal(Db.StreamSources.FindOne(s => s.Name == "MTV").Url, intent.Data!.ToString());
         Assert.Equal("video/*", intent.Type);
         Assert.Equal(["MTV"], Db.GetRecentlyWatched().Select(s => s.Name));
 
-        await Press(Tile("Music Box"), holdMs: 1400);
+        await TestEnvironment.Press(Tile("Music Box"), holdMs: 1400);
         Assert.Equal(["Music Box"], Db.GetFavorites().Select(s => s.Name));
 
         await ViewModel<CategoryViewModel>().BackCommand();
         await list.ShowCategory(list.Categories[0]);
         await TestEnvironment.Until(() => Page is CategoryView);
         var favorites = ViewModel<CategoryViewModel>();
-        await Press(Tile("Music Box"), holdMs: 1400);
+        await TestEnvironment.Press(Tile("Music Box"), holdMs: 1400);
         Assert.Empty(favorites.Items);
         Assert.Empty(Db.GetFavorites());
     }
@@ -279,11 +266,11 @@ public class AppTests
         var window = new Avalonia.Controls.Window { Content = target };
         window.Show();
 
-        await Press(target);
+        await TestEnvironment.Press(target);
         Assert.Equal((1, 0), (shorts, longs));
-        await Press(target, holdMs: 600);
+        await TestEnvironment.Press(target, holdMs: 600);
         Assert.Equal((1, 1), (shorts, longs));
-        await Press(target, move: 20);
+        await TestEnvironment.Press(target, move: 20);
         Assert.Equal((1, 1), (shorts, longs));
 
         target.Focus();

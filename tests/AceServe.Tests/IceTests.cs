@@ -1,8 +1,5 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input;
 using Avalonia.VisualTree;
 using ICE;
 
@@ -54,9 +51,7 @@ public class IceTests
         var error = Assert.Single(Toasts(host));
         Assert.Contains("Error", error.Classes);
 
-        var center = error.TranslatePoint(new Point(error.Bounds.Width / 2, error.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(center, MouseButton.Left);
-        window.MouseUp(center, MouseButton.Left);
+        await TestEnvironment.Press(error);
         await TestEnvironment.Until(() => Toasts(host).Count == 0);
     }
 

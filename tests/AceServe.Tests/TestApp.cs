@@ -2,7 +2,9 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using AceServe.Droid;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Threading;
 
 [assembly: AvaloniaTestApplication(typeof(AceServe.Tests.TestActivity))]
@@ -72,5 +74,21 @@ public static class TestEnvironment
             await Task.Delay(20);
         }
         Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>
+    /// Presses the mouse at the middle of the target, optionally holding or moving it, then lets the UI run.
+    /// </summary>
+    public static async Task Press(Control target, int holdMs = 0, double move = 0)
+    {
+        var window = (Avalonia.Controls.Window)TopLevel.GetTopLevel(target)!;
+        var at = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        if (move > 0)
+            window.MouseMove(at + new Point(move, 0));
+        if (holdMs > 0)
+            await Task.Delay(holdMs);
+        window.MouseUp(at + new Point(move, 0), MouseButton.Left);
+        await Until(() => true);
     }
 }
