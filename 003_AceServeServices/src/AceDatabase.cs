@@ -78,7 +78,9 @@ namespace AceServe.Services
             if (fav != null)
                 RecentlyWatched.Delete(fav.Id);
 
-            fav = new UserSource { Id = Guid.NewGuid().ToString(), Name = source.Name, SourceType = source.SourceType };
+            // Ids are ObjectIds, which sort in the order they are made, so the store lists the
+            // entries oldest first.
+            fav = new UserSource { Id = ObjectId.NewObjectId().ToString(), Name = source.Name, SourceType = source.SourceType };
             RecentlyWatched.Upsert(fav);
 
             // Keeps at most 50 entries: the 51st insert triggers one delete.

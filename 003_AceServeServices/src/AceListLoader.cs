@@ -56,10 +56,10 @@ public class AceListLoader
                 // Only icons of type 0 are used. IconUrl stays null if none match.
                 item.IconUrl=item1.Icons?.Where(it=>it.Type==0).Select(ic=>ic.Url).FirstOrDefault();
 
-                // Among entries with status 2, the descending sort followed by LastOrDefault
-                // returns the one with the smallest availability_updated_at. LINQ orders null keys
-                // lowest, so they end up last and win whenever one is present.
-                var stream_item=item1.Items.Where(it=>it.Status.HasValue && it.Status.Value==2).OrderByDescending(it=>it._AvailabilityUpdatedAt).LastOrDefault();
+                // Among entries with status 2, the descending sort followed by FirstOrDefault
+                // returns the one with the largest availability_updated_at. LINQ orders null keys
+                // lowest, so an entry without one is taken only when no other has one.
+                var stream_item=item1.Items.Where(it=>it.Status.HasValue && it.Status.Value==2).OrderByDescending(it=>it._AvailabilityUpdatedAt).FirstOrDefault();
                 if(stream_item!=null)
                 {
                     var categories=stream_item.Categories?.Where(it=>!string.IsNullOrWhiteSpace(it)).ToArray();

@@ -66,7 +66,7 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void RecentlyWatched_KeepsOneEntryPerStream_AndAtMostFifty()
+    public void RecentlyWatched_KeepsOneEntryPerStream_AndTheFiftyNewest_NewestFirst()
     {
         var first = Add("First");
         _db.AddRecentlyWatched(first);
@@ -76,6 +76,7 @@ public class ServicesTests : IDisposable
         for (var i = 0; i < 55; i++)
             _db.AddRecentlyWatched(Add($"Stream {i}"));
         Assert.Equal(50, _db.RecentlyWatched.Count());
+        Assert.Equal(Enumerable.Range(5, 50).Reverse().Select(i => $"Stream {i}"), _db.GetRecentlyWatched().Select(s => s.Name));
     }
 
     [Fact]
