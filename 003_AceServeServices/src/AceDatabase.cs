@@ -106,7 +106,7 @@ namespace AceServe.Services
             return results;
         }
 
-        Action? FavoritesChanged;
+        public event Action? FavoritesChanged;
         Action? RecentlyWatchedChanegd;
 
         public void UpdateStreamSources(IList<StreamSource> streams, string sourceType, bool prettyChannelName = true, bool prettyChannelIcon = true)

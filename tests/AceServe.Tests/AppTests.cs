@@ -15,6 +15,7 @@ using ICE;
 using ReactiveUI;
 using StandIn;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace AceServe.Tests;
 
@@ -255,7 +256,7 @@ public class AppTests
     }
 
     [AvaloniaFact]
-    public async Task PressHelper_RunsOneCommandPerPressOrEnter_AndNoneAfterAMove()
+    public async Task PressHelper_RunsOneCommandPerPressOrEnter_AndNoneAfterAMove_AndKeepsNoDroppedElement()
     {
         int shorts = 0, longs = 0;
         var target = new Border { Width = 100, Height = 100, Background = Avalonia.Media.Brushes.Gray };
@@ -277,5 +278,18 @@ public class AppTests
         window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
         window.KeyRelease(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
         Assert.Equal((2, 1), (shorts, longs));
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static WeakReference Dropped()
+        {
+            var tile = new Border();
+            PressHelper.SetIsEnabled(tile, true);
+            return new WeakReference(tile);
+        }
+        var dropped = Dropped();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(dropped.IsAlive);
     }
 }

@@ -4,7 +4,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using System;
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 namespace AceServe.Controls
@@ -79,7 +79,7 @@ namespace AceServe.Controls
         public static void SetMovementThreshold(Interactive e, double g) => e.SetValue(MovementThresholdProperty, g);
         public static void SetIsEnabled(Interactive e, bool g) => e.SetValue(IsEnabledProperty, g);
 
-        private static readonly Dictionary<Interactive, PressHandler> _handlers = new();
+        private static readonly ConditionalWeakTable<Interactive, PressHandler> _handlers = new();
 
         private static void OnIsEnabledChanged(Interactive element, AvaloniaPropertyChangedEventArgs e)
         {
@@ -87,12 +87,12 @@ namespace AceServe.Controls
             if (e.NewValue is bool enabled)
             {
                 // Enabling an element that already has a handler is ignored, so handlers are never
-                // attached twice. The dictionary keeps the element referenced until IsEnabled is
-                // set to false.
-                if (enabled && !_handlers.ContainsKey(element))
+                // attached twice. The table holds the element weakly, so an element that is dropped
+                // while still enabled is freed with its handler.
+                if (enabled && !_handlers.TryGetValue(element, out _))
                 {
                     var handler = new PressHandler(element);
-                    _handlers[element] = handler;
+                    _handlers.Add(element, handler);
                     handler.Attach();
                 }
                 else if (!enabled && _handlers.TryGetValue(element, out var handler))

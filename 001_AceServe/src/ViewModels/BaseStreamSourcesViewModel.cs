@@ -13,7 +13,7 @@ namespace AceServe.ViewModels;
 /// </summary>
 public class BaseStreamSourcesViewModel : ViewModelBase
 {
-    private Action<StreamSource>? ItemAddedToFavorites;
+    public event Action<StreamSource>? ItemAddedToFavorites;
 
     public ObservableCollection<StreamSource> Items { get; } = [];
     public event Action<StreamSource>? ItemRemovedFromFavorites;

@@ -54,7 +54,7 @@ public partial class PlalistViewModel : ViewModelBase
         try
         {
             await MainViewModel.ForceLoadStreamSourcesCommand();
-            LoadCategories();
+            await LoadCategories();
         }
         catch (Exception e)
         {
@@ -115,8 +115,8 @@ public partial class PlalistViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Builds a fresh category view model and navigates to it; IsBusy is cleared even if navigation
-    /// fails.
+    /// Builds a fresh category view model and navigates to it; a failure shows an error toast, and
+    /// IsBusy is cleared either way.
     /// </summary>
     public async Task ShowCategory(CategoryItem categoryItem)
     {
@@ -146,6 +146,10 @@ public partial class PlalistViewModel : ViewModelBase
                 var view = new CategoryView { DataContext = categoryViewModel };
                 await MainViewModel.NavigationManager.NavigateToAsync(view);
             });
+        }
+        catch (Exception e)
+        {
+            MainViewModel.ShowError("Failed to show category:\n" + e.Message, "Error", 8);
         }
         finally
         {
