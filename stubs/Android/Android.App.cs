@@ -61,7 +61,12 @@ public abstract class Service : Context
             Device.Notifications.Remove(_foregroundId);
     }
 
-    public void StopSelf() => Device.Services.Remove(GetType());
+    internal int LastStartId;
+
+    /// <summary>
+    /// Stops the service only if startId is its most recent start.
+    /// </summary>
+    public bool StopSelfResult(int startId) => startId == LastStartId && Device.Services.Remove(GetType());
 }
 
 public class Notification

@@ -49,7 +49,8 @@ public static class Device
             Services[type] = service;
             service.OnCreate();
         }
-        service.OnStartCommand(intent, StartCommandFlags.None, ++_startId);
+        service.LastStartId = ++_startId;
+        service.OnStartCommand(intent, StartCommandFlags.None, _startId);
     }
 
     /// <summary>

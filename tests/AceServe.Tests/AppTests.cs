@@ -1,4 +1,5 @@
 using AceServe.Controls;
+using AceServe.Droid.Engine;
 using AceServe.Services;
 using AceServe.Services.Model;
 using AceServe.ViewModels;
@@ -84,10 +85,45 @@ public class AppTests
         Assert.Contains("3.2.3-standin", version);
         Assert.Equal("STOP", Device.Notifications[1001].Actions.Single().Title);
 
+        // Stopped and started again at once: neither the rest of the stop (which waits up to five
+        // seconds) nor the stopped engine's exit, handled only after the start, touch the new engine,
+        // its listener or its notification.
+        var held = new HeldEvents();
+        Python.Current!.SynchronizingObject = held;
+        await Main.StopAceServeCommand();
+        await Main.StartAceServeCommand();
+        held.Release();
+        await Task.Delay(5500);
+        Assert.True(Main.EngineManager.IsRunning);
+        Assert.True(Device.Notifications.ContainsKey(1001));
+        using (var rpc = new System.Net.Sockets.TcpClient())
+            await rpc.ConnectAsync("127.0.0.1", Rpc.Port);
+
         await ViewModel<HomeViewModel>().StopCommand();
         await TestEnvironment.Until(() => Page is NotStartedView);
         Assert.False(Main.EngineManager.IsRunning);
         await Assert.ThrowsAsync<HttpRequestException>(() => http.GetStringAsync("http://127.0.0.1:6878/pl.m3u"));
+    }
+
+    /// <summary>
+    /// Holds back the events marshalled to it until Release runs them.
+    /// </summary>
+    private class HeldEvents : System.ComponentModel.ISynchronizeInvoke
+    {
+        private readonly System.Collections.Concurrent.ConcurrentQueue<(Delegate Method, object?[]? Args)> _held = new();
+        public bool InvokeRequired => true;
+        public IAsyncResult BeginInvoke(Delegate method, object?[]? args)
+        {
+            _held.Enqueue((method, args));
+            return Task.CompletedTask;
+        }
+        public object? EndInvoke(IAsyncResult result) => null;
+        public object? Invoke(Delegate method, object?[]? args) => method.DynamicInvoke(args);
+        public void Release()
+        {
+            while (_held.TryDequeue(out var e))
+                e.Method.DynamicInvoke(e.Args);
+        }
     }
 
     /// <summary>

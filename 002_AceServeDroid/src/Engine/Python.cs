@@ -56,7 +56,7 @@ class Python
         // The engine reads its host and port from these variables; Rpc.Port is handed over as text.
         start.Environment.Add("AP_PORT", Rpc.Port.ToString());
         start.Environment.Add("LD_LIBRARY_PATH", ldLibraryPath);
-        start.Environment.Add("TEMP", string.Join(ldLibraryPath, @"tmp"));
+        start.Environment.Add("TEMP", Path.Combine(bundleDir, "tmp"));
         // Newer devices launch the interpreter shipped as a native library in NativeLibraryDir;
         // older ones use the bundled binary.
         start.FileName = Android.OS.Build.VERSION.SdkInt > Android.OS.BuildVersionCodes.Kitkat
@@ -117,17 +117,28 @@ class Python
                 }
             };
             // Clears Current once the process ends so IsRunning turns false and the next call
-            // starts a fresh one.
+            // starts a fresh one; a process started since then, and its listener, are left alone.
             process.Exited += async (sender, e) =>
             {
-                await Rpc.EnsureFinishedAsync();
-                Current = null;
+                if (Current == process)
+                {
+                    await Rpc.EnsureFinishedAsync();
+                    Current = null;
+                }
                 exited?.Invoke();
             };
             // Current is assigned before Start so IsRunning and EnsureFinishedAsync can see the
-            // process during startup.
+            // process during startup; a failed start clears it, so the next call can try again.
             Current = process;
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch
+            {
+                Current = null;
+                throw;
+            }
             // Reading both streams asynchronously keeps the engine from blocking on a full output
             // pipe.
             process.BeginOutputReadLine();
@@ -140,7 +151,7 @@ class Python
     /// </summary>
     internal static async Task EnsureFinishedAsync()
     {
-        if (Current != null && !Current.HasExited)
+        if (Current is { HasExited: false } process)
         {
             try
             {
@@ -154,20 +165,22 @@ class Python
             }
 
             var tryCount = 5;
-            // Polls once a second, at most 5 times, stopping early when the Exited handler has set
-            // Current to null.
-            while (tryCount-- > 0 && Current is { HasExited: false })
+            // Polls once a second, at most 5 times, stopping early once the process has exited.
+            while (tryCount-- > 0 && !process.HasExited)
             {
                 await Task.Delay(TimeSpan.FromSeconds(1));
             }
 
-            if (Current is { HasExited: false })
+            if (!process.HasExited)
             {
-                Current.Kill();
-                await Current?.WaitForExitAsync()!;
-                Current = null;
+                process.Kill();
+                await process.WaitForExitAsync();
+                if (Current == process)
+                    Current = null;
             }
-            await Rpc.EnsureFinishedAsync();
+            // An engine started again meanwhile keeps its listener.
+            if (!IsRunning)
+                await Rpc.EnsureFinishedAsync();
         }
     }
 }

@@ -25,8 +25,9 @@ public class AceForegroundService : Service
             _ = RunAsync(async () =>
             {
                 await Python.EnsureFinishedAsync();
-                StopForeground(StopForegroundFlags.Remove);
-                StopSelf();
+                // A start sent while the engine was stopping keeps the service and its notification.
+                if (StopSelfResult(startId))
+                    StopForeground(StopForegroundFlags.Remove);
             });
             return StartCommandResult.NotSticky;
         }

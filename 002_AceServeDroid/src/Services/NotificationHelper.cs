@@ -145,10 +145,11 @@ namespace AceServe.Droid.Services
 
             // Blank titles and messages fall back to default text. Each error uses the same ID, so
             // it replaces the previous error instead of piling up.
+            var resolvedMessage = string.IsNullOrWhiteSpace(message) ? "Unexpected error" : message;
             var builder = new NotificationCompat.Builder(context, ErrorChannelId)
                 .SetContentTitle(string.IsNullOrWhiteSpace(title) ? "Ace Serve error" : title)
-                .SetContentText(string.IsNullOrWhiteSpace(message) ? "Unexpected error" : message)
-                .SetStyle(new NotificationCompat.BigTextStyle().BigText(message))
+                .SetContentText(resolvedMessage)
+                .SetStyle(new NotificationCompat.BigTextStyle().BigText(resolvedMessage))
                 .SetSmallIcon(AceServe.Droid.Resource.Drawable.ic_status_logo)
                 .SetAutoCancel(true)
                 .SetOnlyAlertOnce(false)
