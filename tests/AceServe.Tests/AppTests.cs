@@ -66,7 +66,7 @@ public class AppTests
         .Single(b => b.Name == "ItemBorder" && b.DataContext is StreamSource s && s.Name == name);
 
     [AvaloniaFact]
-    public async Task StartAndStop_SwitchPagesWithTheEngine()
+    public async Task StartAndStop_SwitchPagesWithTheEngine_AndAQuickRestartKeepsTheNewEngine()
     {
         await Main.StopAceServeCommand();
         await ShowWindow();
