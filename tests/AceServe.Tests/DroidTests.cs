@@ -10,7 +10,7 @@ using StandIn;
 namespace AceServe.Tests;
 
 /// <summary>
-/// 002's own classes on the device stand-in.
+/// AceServe.Droid's own classes on the device stand-in.
 /// </summary>
 public class DroidTests
 {
