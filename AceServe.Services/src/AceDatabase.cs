@@ -90,7 +90,7 @@ namespace AceServe.Services
                 if (oldest != null)
                     RecentlyWatched.Delete(oldest.Id);
             }
-            RecentlyWatchedChanegd?.Invoke();
+            RecentlyWatchedChanged?.Invoke();
         }
         public IList<StreamSource> GetRecentlyWatched()
         {
@@ -107,7 +107,7 @@ namespace AceServe.Services
         }
 
         public event Action? FavoritesChanged;
-        Action? RecentlyWatchedChanegd;
+        Action? RecentlyWatchedChanged;
 
         public void UpdateStreamSources(IList<StreamSource> streams, string sourceType, bool prettyChannelName = true, bool prettyChannelIcon = true)
         {
