@@ -8,6 +8,6 @@ public static class BaseConverters
     /// <summary>
     /// True only for ordinary categories, false for the Favorites and Recently Watched entries.
     /// </summary>
-    public static readonly IValueConverter CategoryTypeTooBool =
+    public static readonly IValueConverter CategoryTypeToBool =
         new FuncValueConverter<CategoryItemType, bool>(value => value == CategoryItemType.Category);
 }
