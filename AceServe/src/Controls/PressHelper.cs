@@ -69,15 +69,15 @@ namespace AceServe.Controls
             IsEnabledProperty.Changed.AddClassHandler<Interactive>(OnIsEnabledChanged);
         }
 
-        public static ICommand GetShortPressCommand(Interactive e) => e.GetValue(ShortPressCommandProperty);
-        public static ICommand GetLongPressCommand(Interactive e) => e.GetValue(LongPressCommandProperty);
-        public static object GetCommandParameter(Interactive e) => e.GetValue(CommandParameterProperty);
-        public static void SetCommandParameter(Interactive e, object g) => e.SetValue(CommandParameterProperty, g);
-        public static int GetLongPressDuration(Interactive e) => e.GetValue(LongPressDurationProperty);
-        public static void SetLongPressDuration(Interactive e, int g) => e.SetValue(LongPressDurationProperty, g);
-        public static double GetMovementThreshold(Interactive e) => e.GetValue(MovementThresholdProperty);
-        public static void SetMovementThreshold(Interactive e, double g) => e.SetValue(MovementThresholdProperty, g);
-        public static void SetIsEnabled(Interactive e, bool g) => e.SetValue(IsEnabledProperty, g);
+        public static ICommand GetShortPressCommand(Interactive element) => element.GetValue(ShortPressCommandProperty);
+        public static ICommand GetLongPressCommand(Interactive element) => element.GetValue(LongPressCommandProperty);
+        public static object GetCommandParameter(Interactive element) => element.GetValue(CommandParameterProperty);
+        public static void SetCommandParameter(Interactive element, object value) => element.SetValue(CommandParameterProperty, value);
+        public static int GetLongPressDuration(Interactive element) => element.GetValue(LongPressDurationProperty);
+        public static void SetLongPressDuration(Interactive element, int value) => element.SetValue(LongPressDurationProperty, value);
+        public static double GetMovementThreshold(Interactive element) => element.GetValue(MovementThresholdProperty);
+        public static void SetMovementThreshold(Interactive element, double value) => element.SetValue(MovementThresholdProperty, value);
+        public static void SetIsEnabled(Interactive element, bool value) => element.SetValue(IsEnabledProperty, value);
 
         private static readonly ConditionalWeakTable<Interactive, PressHandler> _handlers = new();
 
@@ -119,7 +119,7 @@ namespace AceServe.Controls
             private Point _pressStartPosition;
             private bool _hasMoved;
 
-            public PressHandler(Interactive e) => _element = e;
+            public PressHandler(Interactive element) => _element = element;
 
             public void Attach()
             {
