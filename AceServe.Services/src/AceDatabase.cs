@@ -74,14 +74,14 @@ namespace AceServe.Services
         {
             // Watching a stream again removes its old entry, so each stream appears once and its
             // new entry goes in last.
-            var fav = RecentlyWatched.FindOne(x => x.Name == source.Name && x.SourceType == source.SourceType);
-            if (fav != null)
-                RecentlyWatched.Delete(fav.Id);
+            var entry = RecentlyWatched.FindOne(x => x.Name == source.Name && x.SourceType == source.SourceType);
+            if (entry != null)
+                RecentlyWatched.Delete(entry.Id);
 
             // Ids are ObjectIds, which sort in the order they are made, so the store lists the
             // entries oldest first.
-            fav = new UserSource { Id = ObjectId.NewObjectId().ToString(), Name = source.Name, SourceType = source.SourceType };
-            RecentlyWatched.Upsert(fav);
+            entry = new UserSource { Id = ObjectId.NewObjectId().ToString(), Name = source.Name, SourceType = source.SourceType };
+            RecentlyWatched.Upsert(entry);
 
             // Keeps at most 50 entries: the 51st insert triggers one delete.
             if (RecentlyWatched.Count() > 50)
@@ -95,9 +95,9 @@ namespace AceServe.Services
         public IList<StreamSource> GetRecentlyWatched()
         {
             var results = new List<StreamSource>();
-            foreach (var fav in RecentlyWatched.FindAll())
+            foreach (var entry in RecentlyWatched.FindAll())
             {
-                var source = StreamSources.FindOne(x => x.Name == fav.Name && x.SourceType == fav.SourceType);
+                var source = StreamSources.FindOne(x => x.Name == entry.Name && x.SourceType == entry.SourceType);
                 if (source != null)
                     results.Add(source);
             }

@@ -32,9 +32,9 @@ public class AceListLoader
         client.BaseAddress=new Uri($"http://{Host}:{Port}/");
         while(true)
         {
-            var request=await client.GetAsync($"/search?page_size={page_size}&query={Uri.EscapeDataString(query)}&page={page}");
-            request.EnsureSuccessStatusCode();
-            var cnt_response=await request.Content.ReadAsStringAsync();
+            var response=await client.GetAsync($"/search?page_size={page_size}&query={Uri.EscapeDataString(query)}&page={page}");
+            response.EnsureSuccessStatusCode();
+            var cnt_response=await response.Content.ReadAsStringAsync();
             // A body of literal null deserializes to null and is treated as a failure.
             var resp=JsonSerializer.Deserialize(cnt_response,SerializerContext.Default.AceSearchResultResponse)??throw new Exception();
 
@@ -46,20 +46,20 @@ public class AceListLoader
            
             if(result==null||result.Results.Length==0)break;
 
-            foreach(var item1 in result.Results)
+            foreach(var searchItem in result.Results)
             {
 
                 var item=new StreamSource();
-                item.Name=item1.Name??string.Empty;
+                item.Name=searchItem.Name??string.Empty;
                 if(string.IsNullOrEmpty(item.Name))item.Name="Unknown";
                 item.EpgName=MakeEpgName(item.Name);
                 // Only icons of type 0 are used. IconUrl stays null if none match.
-                item.IconUrl=item1.Icons?.Where(it=>it.Type==0).Select(ic=>ic.Url).FirstOrDefault();
+                item.IconUrl=searchItem.Icons?.Where(it=>it.Type==0).Select(ic=>ic.Url).FirstOrDefault();
 
                 // Among entries with status 2, the descending sort followed by FirstOrDefault
                 // returns the one with the largest availability_updated_at. LINQ orders null keys
                 // lowest, so an entry without one is taken only when no other has one.
-                var stream_item=item1.Items.Where(it=>it.Status.HasValue && it.Status.Value==2).OrderByDescending(it=>it._AvailabilityUpdatedAt).FirstOrDefault();
+                var stream_item=searchItem.Items.Where(it=>it.Status.HasValue && it.Status.Value==2).OrderByDescending(it=>it._AvailabilityUpdatedAt).FirstOrDefault();
                 if(stream_item!=null)
                 {
                     var categories=stream_item.Categories?.Where(it=>!string.IsNullOrWhiteSpace(it)).ToArray();

@@ -4,7 +4,6 @@ namespace AceServe.Services.Loaders;
 
 using System.Text.Json;
 using System.Threading.Tasks;
-using Model;
 using System.Collections.Generic;
 using System.Linq;
 using AceServe.Services.Converters;
@@ -53,7 +52,7 @@ public class AceListLoader
         // response order.
         var best = raw!
             .GroupBy(item => item.Name)
-            .Select(n => n
+            .Select(group => group
                 .OrderByDescending(item => item.Availability ?? 0)
                 .First()
             )
