@@ -105,7 +105,7 @@ public static class LinkOpenerHelper
 
         try
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 24 && uri.Scheme == "file")
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N && uri.Scheme == "file")
             {
                 try
                 {

@@ -108,7 +108,7 @@ namespace AceServe.Droid.Services
             EnsureChannelCreated(context);
 
             // Android 13 (API 33) runtime notification permission guard
-            if (Android.OS.Build.VERSION.SdkInt >= (Android.OS.BuildVersionCodes)33)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Tiramisu)
             {
                 // On API 33 and later, posting without POST_NOTIFICATIONS granted shows nothing. A
                 // Toast is used instead so the error is not lost.
@@ -153,7 +153,7 @@ namespace AceServe.Droid.Services
                 .SetSmallIcon(AceServe.Droid.Resource.Drawable.ic_status_logo)
                 .SetAutoCancel(true)
                 .SetOnlyAlertOnce(false)
-                .SetPriority((int)NotificationCompat.PriorityHigh);
+                .SetPriority(NotificationCompat.PriorityHigh);
 
             if (contentPendingIntent != null)
             {
