@@ -1,4 +1,7 @@
 using Avalonia.Controls;
+using Avalonia.Input;
+using AceServe.Services.Model;
+using AceServe.ViewModels;
 
 namespace AceServe.Views;
 
@@ -8,29 +11,29 @@ public partial class SearchView : UserControl
     /// Read from DataContext on each access; it is null until a SearchViewModel is assigned, and
     /// every handler then ignores the input.
     /// </summary>
-    private AceServe.ViewModels.SearchViewModel? ViewModel
-        => DataContext as AceServe.ViewModels.SearchViewModel;
+    private SearchViewModel? ViewModel
+        => DataContext as SearchViewModel;
 
     public SearchView()
     {
         InitializeComponent();
     }
-    private async void ItemBorder_Tapped(object? sender, Avalonia.Input.TappedEventArgs e)
+    private async void ItemBorder_Tapped(object? sender, TappedEventArgs e)
     {
-        if (sender is Avalonia.Controls.Border border &&
-            border.DataContext is AceServe.Services.Model.StreamSource item &&
+        if (sender is Border border &&
+            border.DataContext is StreamSource item &&
             ViewModel is not null)
         {
             ViewModel.PlayAsync(item);
         }
     }
 
-    private async void ItemBorder_KeyUp(object? sender, Avalonia.Input.KeyEventArgs e)
+    private async void ItemBorder_KeyUp(object? sender, KeyEventArgs e)
     {
-        if (e.Key == Avalonia.Input.Key.Enter || e.Key == Avalonia.Input.Key.Space)
+        if (e.Key == Key.Enter || e.Key == Key.Space)
         {
-            if (sender is Avalonia.Controls.Border border &&
-                border.DataContext is AceServe.Services.Model.StreamSource item &&
+            if (sender is Border border &&
+                border.DataContext is StreamSource item &&
                 ViewModel is not null)
             {
                 ViewModel.PlayAsync(item);
@@ -43,8 +46,8 @@ public partial class SearchView : UserControl
 
     private void ItemBorder_ContextRequested(object? sender, ContextRequestedEventArgs e)
     {
-        if (sender is Avalonia.Controls.Border border &&
-            border.DataContext is AceServe.Services.Model.StreamSource item &&
+        if (sender is Border border &&
+            border.DataContext is StreamSource item &&
             ViewModel is not null)
         {
             ViewModel.AddRemoveToFavorites(item);
