@@ -34,7 +34,7 @@ public partial class PlalistViewModel : ViewModelBase
 
     public async Task BackCommand()
     {
-        MainViewModel?.NavigationManager.BackAsync();
+        MainViewModel.NavigationManager.BackAsync();
     }
 
     public async Task SearchCommand()
@@ -43,7 +43,7 @@ public partial class PlalistViewModel : ViewModelBase
         {
             var searchViewModel = Locator.Current.Resolve<SearchViewModel>();
             var view = new SearchView { DataContext = searchViewModel };
-            await MainViewModel?.NavigationManager.NavigateToAsync(view)!;
+            await MainViewModel.NavigationManager.NavigateToAsync(view);
         });
     }
 
