@@ -1,5 +1,6 @@
 using AceServe.Controls;
 using AceServe.Droid.Engine;
+using AceServe.Droid.Services;
 using AceServe.Services;
 using AceServe.Services.Model;
 using AceServe.ViewModels;
@@ -83,7 +84,7 @@ public class AppTests
                 .ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null);
         }
         Assert.Contains("3.2.3-standin", version);
-        Assert.Equal("STOP", Device.Notifications[1001].Actions.Single().Title);
+        Assert.Equal("STOP", Device.Notifications[NotificationHelper.NotificationId].Actions.Single().Title);
 
         // Stopped and started again at once: neither the rest of the stop (which waits up to five
         // seconds) nor the stopped engine's exit, handled only after the start, touch the new engine,
@@ -95,7 +96,7 @@ public class AppTests
         held.Release();
         await Task.Delay(5500);
         Assert.True(Main.EngineManager.IsRunning);
-        Assert.True(Device.Notifications.ContainsKey(1001));
+        Assert.True(Device.Notifications.ContainsKey(NotificationHelper.NotificationId));
         using (var rpc = new System.Net.Sockets.TcpClient())
             await rpc.ConnectAsync("127.0.0.1", Rpc.Port);
 

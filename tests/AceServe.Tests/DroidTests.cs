@@ -37,7 +37,7 @@ public class DroidTests
         await Rpc.EnsureStartedAsync();
         using (var client = new TcpClient())
         {
-            await client.ConnectAsync("127.0.0.1", 6970);
+            await client.ConnectAsync("127.0.0.1", Rpc.Port);
             var stream = client.GetStream();
             using var writer = new StreamWriter(stream) { AutoFlush = true };
             using var reader = new StreamReader(stream);
@@ -49,7 +49,7 @@ public class DroidTests
 
         await Rpc.EnsureFinishedAsync();
         using var late = new TcpClient();
-        await Assert.ThrowsAsync<SocketException>(() => late.ConnectAsync("127.0.0.1", 6970));
+        await Assert.ThrowsAsync<SocketException>(() => late.ConnectAsync("127.0.0.1", Rpc.Port));
     }
 
     [Fact]
