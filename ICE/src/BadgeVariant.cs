@@ -1,5 +1,3 @@
-using static ICE.BadgeVariant;
-
 namespace ICE;
 
 /// <summary>
