@@ -20,7 +20,7 @@ public partial class PlalistView : UserControl
 
    private async void CategoryBorder_Tapped(object? sender, TappedEventArgs e)
    {
-      /// Handle click event
+      // Handle click event
       if (sender is Border border && border.DataContext is CategoryItem category)
          if (ViewModel != null)
             {
@@ -32,7 +32,7 @@ public partial class PlalistView : UserControl
 
    private async void CategoryBorder_KeyUp(object? sender, KeyEventArgs e)
    {
-      /// Handle key event - return
+      // Handle key event - return
       if (e.Key == Key.Enter || e.Key == Key.Space)
       {
          if (sender is Border border && border.DataContext is CategoryItem category)
